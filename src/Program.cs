@@ -16,13 +16,12 @@ namespace BestBetsImportTool
             string BestBetsFileName;
             if (args.Length == 2)
             {
-                SiteCollectionUri = new Uri(args[0]);
-                // The Uri constructor throws on a malformed address rather than returning null, so
-                // this branch never runs and a bad address ends the program with an exception.
+                Uri.TryCreate(args[0], UriKind.Absolute, out SiteCollectionUri);
                 if (null == SiteCollectionUri)
                 {
                     Console.WriteLine("Invalid Command Line Argument");
                     DisplaySyntax();
+                    return;
                 }
                 BestBetsFileName = args[1];
             }
@@ -144,12 +143,11 @@ namespace BestBetsImportTool
     {
         public static BestBetsImport FromXml(string fileName)
         {
-            // Opening happens outside the try, so a missing or unreadable file throws out of this
-            // method uncaught instead of returning null.
-            FileStream inputFile = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+            FileStream inputFile = null;
             BestBetsImport bestBetsImport = null;
             try
             {
+                inputFile = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 bestBetsImport = FromXml(inputFile);
             }
             catch (Exception ex)
@@ -162,7 +160,10 @@ namespace BestBetsImportTool
             }
             finally
             {
-                inputFile.Close();
+                if (inputFile != null)
+                {
+                    inputFile.Close();
+                }
             }
             return bestBetsImport;
         }
