@@ -152,7 +152,7 @@ namespace BestBetsImportTool
             }
             catch (Exception ex)
             {
-                Console.WriteLine(String.Format(CultureInfo.CurrentCulture, "BestBestsDelete Exception:  \n\n" + ex.Message));
+                Console.WriteLine(String.Format(CultureInfo.CurrentCulture, "BestBestsDelete Exception:  \n\n{0}", ex.Message));
                 if (ex.InnerException != null && !String.IsNullOrEmpty(ex.InnerException.Message))
                 {
                     Console.WriteLine(ex.InnerException.Message);

@@ -79,9 +79,10 @@ namespace BestBetsImportTool.Tests
         [InlineData("<BestBets><BestBet><Keyword>search</Keyword></BestBet></BestBets>")]
         [InlineData("<BestBetsImport></BestBetsImport>")]
         [InlineData(null)]
-        public void ReportsAFailedRead(string xml)
+        [InlineData(null, "{missing}.xml")]
+        public void ReportsAFailedRead(string xml, string name = null)
         {
-            string output = Run(SiteUrl, Input(xml));
+            string output = Run(SiteUrl, name == null ? Input(xml) : Path.Combine(_dir, name));
 
             Assert.Contains("BestBetsImport From XML failed", output);
             Assert.DoesNotContain("Best Bets in File", output);
