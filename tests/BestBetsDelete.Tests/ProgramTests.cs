@@ -43,7 +43,8 @@ namespace BestBetsImportTool.Tests
 
         private string Input(string xml)
         {
-            string path = Path.Combine(_dir, "input.xml");
+            // With no xml the file stays missing, under a name whose braces the error message repeats.
+            string path = Path.Combine(_dir, xml == null ? "{missing}.xml" : "input.xml");
             if (xml != null)
             {
                 File.WriteAllText(path, xml);
@@ -79,10 +80,9 @@ namespace BestBetsImportTool.Tests
         [InlineData("<BestBets><BestBet><Keyword>search</Keyword></BestBet></BestBets>")]
         [InlineData("<BestBetsImport></BestBetsImport>")]
         [InlineData(null)]
-        [InlineData(null, "{missing}.xml")]
-        public void ReportsAFailedRead(string xml, string name = null)
+        public void ReportsAFailedRead(string xml)
         {
-            string output = Run(SiteUrl, name == null ? Input(xml) : Path.Combine(_dir, name));
+            string output = Run(SiteUrl, Input(xml));
 
             Assert.Contains("BestBetsImport From XML failed", output);
             Assert.DoesNotContain("Best Bets in File", output);
